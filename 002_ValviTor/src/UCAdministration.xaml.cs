@@ -158,6 +158,7 @@ namespace ValviTor
 
         void UpdateUserList()
         {
+            listViewUsers.Items.Refresh();
         }
 
         void m_service_GetProductsCompleted(object sender, GetAllProductsCompletedEventArgs e)

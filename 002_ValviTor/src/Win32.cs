@@ -19,6 +19,22 @@ namespace ValviTor
         public const uint SHGFI_ICONLOCATION       = 0x1000;    // get icon location
         public const uint SHGFI_LARGEICON          = 0x0;       // get large icon
         public const uint SHGFI_SMALLICON          = 0x1;       // get small icon
+
+        /// <summary>
+        /// What SHGetFileInfo fills in: the icon handle and index, the attributes, the display
+        /// name and the type name.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+        public struct SHFILEINFO
+        {
+            public IntPtr hIcon;
+            public int iIcon;
+            public uint dwAttributes;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string szDisplayName;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+            public string szTypeName;
+        };
         #endregion
 
         #region imports

@@ -49,6 +49,8 @@ namespace ValviTor
            m_listen = true;
 
             m_listenThread = new Thread(new ParameterizedThreadStart(thread));
+            // Receive blocks until a packet comes, so the thread must not keep the program open.
+            m_listenThread.IsBackground = true;
             m_listenThread.Start();
 
         }
