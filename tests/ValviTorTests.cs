@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using ValviTor;
@@ -127,20 +128,31 @@ namespace Tests
             Assert.NotNull(wrong.Error);
         }
 
-        [Fact]
-        public void UploadedZipIsListedAndDownloadsOnceBought()
+        private RallenexFile[] ListFiles()
         {
-            RegisterAndSignIn("ann");
-            string zip = MakeZip("site 1.zip");
+            GetAcquisitionsCompletedEventArgs list = Wait<GetAcquisitionsCompletedEventArgs>(h => m_service.GetAcquisitionsCompleted += h, () => m_service.GetAllAcquisitionsAsync((int)UCMyFiles.SortMethod.ByDate, false));
+            return list.Result.Select(p => new RallenexFile(p)).ToArray();
+        }
+
+        /// <summary>
+        /// Uploads the zip as the program does once a file is picked, and returns it as listed.
+        /// </summary>
+        private RallenexFile Upload(string zip)
+        {
             RallenexFileUploads uploads = new RallenexFileUploads();
             uploads.AddUpload(new RallenexFileUpload(zip, m_service.getUploadURL()));
             uploads[0].Start();
             WaitFor(() => uploads[0].Status != "Waiting" && uploads[0].Status != "Uploading");
             Assert.Equal("Complete", uploads[0].Status);
+            return ListFiles().Single(f => f.Name == Path.GetFileName(zip));
+        }
 
-            GetAcquisitionsCompletedEventArgs list = Wait<GetAcquisitionsCompletedEventArgs>(h => m_service.GetAcquisitionsCompleted += h, () => m_service.GetAllAcquisitionsAsync((int)UCMyFiles.SortMethod.ByDate, false));
-            RallenexFile file = new RallenexFile(list.Result[0]);
-            Assert.Equal("site 1.zip", file.Name);
+        [Fact]
+        public void UploadedZipIsListedAndDownloadsOnceBought()
+        {
+            RegisterAndSignIn("ann");
+            string zip = MakeZip("site 1.zip");
+            RallenexFile file = Upload(zip);
 
             // Not bought yet: the error surfaces when Result is read, as the handlers expect.
             GetFileURLByIDCompletedEventArgs refused = Wait<GetFileURLByIDCompletedEventArgs>(h => m_service.GetFileURLCompleted += h, () => m_service.GetFileURLASync(file.ID));
@@ -157,6 +169,24 @@ namespace Tests
             RallenexFileDownload download = new RallenexFileDownload(saved, url);
             WaitFor(() => download.Status != "Downloading");
             Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(saved));
+        }
+
+        [Fact]
+        public void FlagShareAndDeleteADataSet()
+        {
+            RegisterAndSignIn("ann");
+            RallenexFile file = Upload(MakeZip("site.zip"));
+
+            Assert.Equal(file.ID, Wait<SetDataFlaggedCompletedEventArgs>(h => m_service.SetFlaggedCompleted += h, () => m_service.FlagData(true, file.ID)).Result);
+            Assert.True(Wait<GetAcquisitionArgs>(h => m_service.GetAcquisitionCompleted += h, () => m_service.GetAcquisitionAsync(file.ID, false)).File.Flagged);
+
+            Assert.NotNull(Wait<GetShareLinkCompletedEventArgs>(h => m_service.GetShareLinkCompleted += h, () => m_service.GetShareLink(file.ID, 7)).Error);
+
+            Assert.True(Wait<DeleteDataCompletedEventArgs>(h => m_service.DeleteDataCompleted += h, () => m_service.DeleteData(file.ID)).Result);
+            Assert.Empty(ListFiles());
+            GetAcquisitionArgs gone = Wait<GetAcquisitionArgs>(h => m_service.GetAcquisitionCompleted += h, () => m_service.GetAcquisitionAsync(file.ID, false));
+            Assert.Null(gone.File);
+            Assert.NotNull(gone.Error);
         }
 
         [Fact]
