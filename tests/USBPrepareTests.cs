@@ -73,6 +73,9 @@ namespace Tests
         {
             using (USBPrepare.Form1 form = ShowForm())
             {
+                ComboBox drives = Control<ComboBox>(form, "cbDrives");
+                drives.Items.Add(Path.GetPathRoot(Path.GetTempPath()));
+                drives.SelectedIndex = 0;
                 Control<CheckBox>(form, "cbDownloadLog").Checked = true;
                 List<string> captions = new List<string>();
 

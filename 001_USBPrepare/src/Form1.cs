@@ -72,7 +72,7 @@ namespace USBPrepare
                     }
                 }
 
-                if (!driveExists)
+                if (!driveExists && cbDrives.SelectedIndex >= 0)
                 {
                     MessageBox.Show("The drive selected no longer exists, please select the destination drive", "Drive no longer exists", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     RefreshDrives();
