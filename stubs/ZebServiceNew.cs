@@ -57,7 +57,7 @@ namespace ValviTor.ZebServiceNew
     {
         private T m_result;
 
-        public ZebCompletedEventArgs(object result, Exception error) : base(error, false, null)
+        public ZebCompletedEventArgs(object result, Exception error, object userState = null) : base(error, false, userState)
         {
             if (error == null) m_result = (T)result;
         }
@@ -90,7 +90,7 @@ namespace ValviTor.ZebServiceNew
     public class GetAcquisitionsCompletedEventArgs : ZebCompletedEventArgs<ZebFileProperties[]> { public GetAcquisitionsCompletedEventArgs(object r, Exception e) : base(r, e) { } }
     public class GetAcquisitionIDsCompletedEventArgs : ZebCompletedEventArgs<ZebFileProperties[]> { public GetAcquisitionIDsCompletedEventArgs(object r, Exception e) : base(r, e) { } }
     public class GetAcquisitionCompletedEventArgs : ZebCompletedEventArgs<ZebFileProperties> { public GetAcquisitionCompletedEventArgs(object r, Exception e) : base(r, e) { } }
-    public class GetFileURLByIDCompletedEventArgs : ZebCompletedEventArgs<string> { public GetFileURLByIDCompletedEventArgs(object r, Exception e) : base(r, e) { } }
+    public class GetFileURLByIDCompletedEventArgs : ZebCompletedEventArgs<string> { public GetFileURLByIDCompletedEventArgs(object r, Exception e, object s) : base(r, e, s) { } }
     public class PurchaseDataCompletedEventArgs : ZebCompletedEventArgs<ZebFileProperties> { public PurchaseDataCompletedEventArgs(object r, Exception e) : base(r, e) { } }
     public class SetDataFlaggedCompletedEventArgs : ZebCompletedEventArgs<int> { public SetDataFlaggedCompletedEventArgs(object r, Exception e) : base(r, e) { } }
     public class GetShareLinkCompletedEventArgs : ZebCompletedEventArgs<string> { public GetShareLinkCompletedEventArgs(object r, Exception e) : base(r, e) { } }
@@ -338,9 +338,9 @@ namespace ValviTor.ZebServiceNew
             Call(() => CopyOf(Find(id)), (r, e) => new GetAcquisitionCompletedEventArgs(r, e), () => GetAcquisitionCompleted);
         }
 
-        public void GetFileURLByIDAsync(int id)
+        public void GetFileURLByIDAsync(int id, object userState)
         {
-            Call(() => new Uri(Purchased(id).Path).AbsoluteUri, (r, e) => new GetFileURLByIDCompletedEventArgs(r, e), () => GetFileURLByIDCompleted);
+            Call(() => new Uri(Purchased(id).Path).AbsoluteUri, (r, e) => new GetFileURLByIDCompletedEventArgs(r, e, userState), () => GetFileURLByIDCompleted);
         }
 
         public void GetShareLinkAsync(int id, int numDays)

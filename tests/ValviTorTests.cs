@@ -155,7 +155,7 @@ namespace Tests
             RallenexFile file = Upload(zip);
 
             // Not bought yet: the error surfaces when Result is read, as the handlers expect.
-            GetFileURLByIDCompletedEventArgs refused = Wait<GetFileURLByIDCompletedEventArgs>(h => m_service.GetFileURLCompleted += h, () => m_service.GetFileURLASync(file.ID));
+            GetFileURLByIDCompletedEventArgs refused = Wait<GetFileURLByIDCompletedEventArgs>(h => m_service.GetFileURLCompleted += h, () => m_service.GetFileURLASync(file.ID, null));
             Assert.IsType<TargetInvocationException>(Record.Exception(() => refused.Result));
             Assert.NotNull(Wait<PurchaseDataCompletedEventArgs>(h => m_service.PurchaseDataCompleted += h, () => m_service.PurchaseDataASync(file.ID)).Error);
 
@@ -164,9 +164,11 @@ namespace Tests
             Assert.Null(Wait<PurchaseDataCompletedEventArgs>(h => m_service.PurchaseDataCompleted += h, () => m_service.PurchaseDataASync(file.ID)).Error);
             Assert.Equal(10 - file.Cost, Wait<GetNumCreditsCompletedEventArgs>(h => m_service.GetNumCreditsCompleted += h, () => m_service.GetNumCreditsASync()).Result);
 
-            string url = Wait<GetFileURLByIDCompletedEventArgs>(h => m_service.GetFileURLCompleted += h, () => m_service.GetFileURLASync(file.ID)).Result;
+            // The path chosen for the download comes back with its own reply, as UCMyFiles reads it.
             string saved = Path.Combine(m_folder, "results.zip");
-            RallenexFileDownload download = new RallenexFileDownload(saved, url);
+            GetFileURLByIDCompletedEventArgs found = Wait<GetFileURLByIDCompletedEventArgs>(h => m_service.GetFileURLCompleted += h, () => m_service.GetFileURLASync(file.ID, saved));
+            Assert.Equal(saved, found.UserState);
+            RallenexFileDownload download = new RallenexFileDownload((string)found.UserState, found.Result);
             WaitFor(() => download.Status != "Downloading");
             Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(saved));
         }

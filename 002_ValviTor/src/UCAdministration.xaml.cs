@@ -287,7 +287,7 @@ namespace ValviTor
             try
             {
                 // The list is cleared before the result is read. If reading e.Result throws, the
-                // exception is swallowed and the list stays empty.
+                // list stays empty and the error is shown.
                 m_users.Clear();
 
                 for (int c = 0; c < e.Result.Length; c++)
@@ -295,8 +295,9 @@ namespace ValviTor
                     m_users.Add(new ZebUser(e.Result[c]));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(Tools.getLastInnerExceptionMessage(ex), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }

@@ -27,8 +27,6 @@ namespace ValviTor
       private RallenexFileDownloads m_downloads;
       private int m_refreshCount;
 
-      private string m_lastRequestFilename;
-
       public enum SortMethod
       {
          ByName,
@@ -223,7 +221,7 @@ namespace ValviTor
          try
          {
             // On success the full list is reloaded to drop the deleted item. On failure the thrown
-            // exception is caught right below, so no message appears.
+            // exception is caught right below and its message shown.
             if (e.Result == true)
             {
                RefreshFiles((SortMethod)cbSortMethod.SelectedIndex, cbShowAll.IsChecked.Value);
@@ -236,6 +234,7 @@ namespace ValviTor
          }
          catch(Exception ex)
          {
+            MessageBox.Show(Tools.getLastInnerExceptionMessage(ex), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
          }
 
       }
@@ -307,6 +306,8 @@ namespace ValviTor
                      break;
                   }
                }
+
+               ApplyFilter();
             }
             else
             {
@@ -329,9 +330,9 @@ namespace ValviTor
       {
          try
          {
-            // m_lastRequestFilename is the most recent path chosen; with two downloads pending,
-            // both completions pair with that one path.
-            m_downloads.Add(new RallenexFileDownload(m_lastRequestFilename, e.Result));
+            // The user state is the path chosen for this request, so each pending download keeps
+            // its own.
+            m_downloads.Add(new RallenexFileDownload((string)e.UserState, e.Result));
              // Subscribers receive null instead of EventArgs.
              if(DownloadStarted != null)
                DownloadStarted(this, null);
@@ -410,12 +411,12 @@ namespace ValviTor
    
 
       /// <summary>
-      /// Only the master list is cleared; m_filteredFiles keeps its rows until the next
-      /// ApplyFilter.
+      /// Clears the master list and the filtered copy that the list box shows.
       /// </summary>
       public void Logout()
       {
          m_files.Clear();
+         m_filteredFiles.Clear();
       }
 
       /// <summary>
@@ -458,10 +459,7 @@ namespace ValviTor
 
          if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
          {  
-            m_service.GetFileURLASync(file.ID);
-            // Set after the async call starts; the completion arrives through the dispatcher
-            // later, so the field is assigned by the time it is read.
-            m_lastRequestFilename = dialog.FileName;
+            m_service.GetFileURLASync(file.ID, dialog.FileName);
          }
       }
 
@@ -515,8 +513,8 @@ namespace ValviTor
       private void numShareDays_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
       {
          // A null OldValue marks the first assignment from settings in the constructor, which
-         // should not be written back.
-         if (e.OldValue == null)
+         // should not be written back; a null NewValue is an emptied spinner, which has no value.
+         if (e.OldValue == null || e.NewValue == null)
             return;
 
          Settings.Default.ShareLinkNumDays = numShareDays.Value.Value;
@@ -578,12 +576,12 @@ namespace ValviTor
       private void dateFrom_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
       {
          // Blacks out "to" dates before "from" so the range cannot be reversed. With no "from"
-         // date, every "to" date is blacked out.
+         // date, every "to" date is blacked out, unless a "to" date is still selected.
          dateTo.BlackoutDates.Clear();
          
-         if (dateFrom.SelectedDate == null)
+         if (dateFrom.SelectedDate == null && dateTo.SelectedDate == null)
             dateTo.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, DateTime.MaxValue));
-         else
+         else if (dateFrom.SelectedDate != null)
             dateTo.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, dateFrom.SelectedDate.Value.AddDays(-1)));
 
          ApplyFilter();
@@ -592,12 +590,12 @@ namespace ValviTor
       private void dateTo_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
       {
          // Mirrors the rule above: "from" dates after "to" are blacked out, and all of them when
-         // "to" is empty.
+         // "to" and "from" are both empty.
          dateFrom.BlackoutDates.Clear();
          
-         if(dateTo.SelectedDate == null)
+         if(dateTo.SelectedDate == null && dateFrom.SelectedDate == null)
             dateFrom.BlackoutDates.Add(new CalendarDateRange(DateTime.MinValue, DateTime.MaxValue));
-         else
+         else if (dateTo.SelectedDate != null)
             dateFrom.BlackoutDates.Add(new CalendarDateRange(dateTo.SelectedDate.Value.AddDays(1), DateTime.MaxValue));
          
          ApplyFilter();

@@ -121,6 +121,11 @@ namespace ValviTor
         public void StopListening ()
         {
             m_listen = false;
+            // Closing the socket ends a blocked Receive, so the thread can exit.
+            if (m_socket != null)
+            {
+                m_socket.Close();
+            }
         }
 
     }

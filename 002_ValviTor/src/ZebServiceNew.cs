@@ -338,9 +338,9 @@ namespace ValviTor
             m_client.GetAcquisitionAsync(id, refresh);
         }
 
-        public void GetFileURLASync(int id)
+        public void GetFileURLASync(int id, object userState)
         {
-            m_client.GetFileURLByIDAsync(id);
+            m_client.GetFileURLByIDAsync(id, userState);
         }
 
         public void PurchaseDataASync(int id)
