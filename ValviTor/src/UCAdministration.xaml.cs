@@ -278,7 +278,7 @@ namespace ValviTor
             tbEmailAddress.Text = tbFirstName.Text = tbSurname.Text = tbUsername.Text = "";
             tbPassword.Password = tbPasswordConfirm.Password = "";
 
-            cbAdministator.IsChecked = false;
+            cbAdministrator.IsChecked = false;
 
         }
 
@@ -354,7 +354,7 @@ namespace ValviTor
                     return;
                 }
                 
-                m_service.CreateUserAsync(tbFirstName.Text, tbSurname.Text, tbEmailAddress.Text, tbUsername.Text, cbAdministator.IsChecked.Value, tbPassword.Password, tbPasswordConfirm.Password);
+                m_service.CreateUserAsync(tbFirstName.Text, tbSurname.Text, tbEmailAddress.Text, tbUsername.Text, cbAdministrator.IsChecked.Value, tbPassword.Password, tbPasswordConfirm.Password);
             }
         }
 

@@ -82,7 +82,7 @@ namespace ValviTor
 
          try
          {
-            m_service.GetAcquisitionsCompleted += Client_GetAcquisitionsCompleted;
+            m_service.GetAcquisitionsCompleted += m_service_GetAcquisitionsCompleted;
             m_service.GetAcquisitionCompleted += m_service_GetAcquisitionCompleted;
             m_service.GetFileURLCompleted += m_service_GetFileURLCompleted;
             m_service.PurchaseDataCompleted += m_service_PurchaseDataCompleted;
@@ -377,7 +377,7 @@ namespace ValviTor
       }
 
 
-      private void Client_GetAcquisitionsCompleted(object sender, GetAcquisitionsCompletedEventArgs e)
+      private void m_service_GetAcquisitionsCompleted(object sender, GetAcquisitionsCompletedEventArgs e)
       {
 
          // Runs synchronously on the UI thread, so the callback thread waits until the list has

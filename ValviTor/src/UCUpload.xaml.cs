@@ -79,8 +79,8 @@ namespace ValviTor
             {
                 if (this.m_currentUploads != null)
                 {         
-                    // One upload id is fetched once and shared by every dropped file.
-                    string uploadId = m_zebService.getUploadURL();
+                    // One upload URL is fetched once and shared by every dropped file.
+                    string uploadURL = m_zebService.getUploadURL();
                     
                     int uploadCount = 0;
 
@@ -91,7 +91,7 @@ namespace ValviTor
                         try
                         {
                             
-                            m_currentUploads.AddUpload(new RallenexFileUpload(files[i], uploadId));
+                            m_currentUploads.AddUpload(new RallenexFileUpload(files[i], uploadURL));
                             uploadCount++;
                         }
                         catch(Exception)

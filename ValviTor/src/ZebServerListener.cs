@@ -48,14 +48,14 @@ namespace ValviTor
 
            m_listen = true;
 
-            m_listenThread = new Thread(new ParameterizedThreadStart(thread));
+            m_listenThread = new Thread(new ParameterizedThreadStart(ListenForServers));
             // Receive blocks until a packet comes, so the thread must not keep the program open.
             m_listenThread.IsBackground = true;
             m_listenThread.Start();
 
         }
 
-        void thread(object o)
+        void ListenForServers(object o)
         {
             byte[] data = new byte[1024];
             while (m_listen)
@@ -64,9 +64,9 @@ namespace ValviTor
                 {
                     int recv = m_socket.Receive(data);
 
-                    string repsonse = Encoding.ASCII.GetString(data, 0, recv);
+                    string response = Encoding.ASCII.GetString(data, 0, recv);
 
-                    string[] keywords = repsonse.Split(' ');
+                    string[] keywords = response.Split(' ');
 
                     string url = "";
                     string endpoint = "";
