@@ -115,13 +115,11 @@ namespace USBPrepare
                 if (cbSetTime.Checked)
                 {
                     dateSetTime.CustomFormat = "dd MMMM yyyy HH:mm";
-                    String str = dateSetTime.Text;
-                    sw.WriteLine("set-time: " + str);
+                    sw.WriteLine("set-time: " + dateSetTime.Text);
                     // The picker keeps this second format afterwards, until the next load or
                     // prepare.
                     dateSetTime.CustomFormat = "yyyy-MM-dd HH:mm";
-                    str = dateSetTime.Text;
-                    sw.WriteLine("set-sysd-time: " + str);
+                    sw.WriteLine("set-sysd-time: " + dateSetTime.Text);
                 }
                 
                 sw.Close();
